@@ -114,23 +114,29 @@ namespace ReminderForwarding.Tests
             }
         }
 
+        /// <summary>Starts the add-in and clicks Activate in its licence dialog; returns what the dialog says then.</summary>
+        static string StartAndActivate(Host host)
+        {
+            string afterPurchase = null;
+            host.Answer = delegate (Form form)
+            {
+                if (form is UserLicenseInfo)
+                {
+                    Host.Find<Button>(form, "buttonActivate").PerformClick();
+                    afterPurchase = Host.Find<Label>(form, "labelStatus").Text;
+                }
+            };
+            host.Start();
+            return afterPurchase;
+        }
+
         [Fact]
         public void ActivatingUnpaidShowsTheFailureAndKeepsTheTrial()
         {
             using (Host host = new Host("me@example.org", "1"))
             {
-                string afterPurchase = null;
-                host.Answer = delegate (Form form)
-                {
-                    if (form is UserLicenseInfo)
-                    {
-                        Host.Find<Button>(form, "buttonActivate").PerformClick();
-                        afterPurchase = Host.Find<Label>(form, "labelStatus").Text;
-                    }
-                };
-                host.Start();
+                Assert.Contains("30 days left", StartAndActivate(host));
                 Assert.Contains("did not complete", host.Dialogs[1]);
-                Assert.Contains("30 days left", afterPurchase);
                 Assert.DoesNotContain("VN_SWKEY", File.ReadAllText(Host.LicenseFile));
             }
         }
@@ -143,17 +149,7 @@ namespace ReminderForwarding.Tests
             {
                 using (Host host = new Host("me@example.org", "1"))
                 {
-                    string afterPurchase = null;
-                    host.Answer = delegate (Form form)
-                    {
-                        if (form is UserLicenseInfo)
-                        {
-                            Host.Find<Button>(form, "buttonActivate").PerformClick();
-                            afterPurchase = Host.Find<Label>(form, "labelStatus").Text;
-                        }
-                    };
-                    host.Start();
-                    Assert.Contains("is activated", afterPurchase);
+                    Assert.Contains("is activated", StartAndActivate(host));
                     Assert.Contains("VN_SWKEY=RF-1234-5678", File.ReadAllText(Host.LicenseFile));
                 }
             }
@@ -209,7 +205,7 @@ namespace ReminderForwarding.Tests
                     Host.Find<CheckBox>(form, "checkBoxEnabled").Checked = false;
                     Host.Find<Button>(form, "buttonOK").PerformClick();
                 };
-                ((Microsoft.Office.Core.CommandBarButton)host.Client.ActiveExplorer().CommandBars["Standard"].Controls["ReminderForwarding"]).Execute();
+                host.ClickAddInButton();
                 host.WaitFor(() => false, 2.5);
                 Assert.Empty(host.Client.SentItems);
                 Assert.Equal("false", Host.Settings()["enabled"]);
@@ -228,7 +224,7 @@ namespace ReminderForwarding.Tests
                     Host.Find<CheckBox>(form, "checkBoxEnabled").Checked = false;
                     Host.Find<Button>(form, "buttonCancel").PerformClick();
                 };
-                ((Microsoft.Office.Core.CommandBarButton)host.Client.ActiveExplorer().CommandBars["Standard"].Controls["ReminderForwarding"]).Execute();
+                host.ClickAddInButton();
                 Assert.Equal("me@example.org", Host.Settings()["notification_address"]);
                 Assert.Equal("true", Host.Settings()["enabled"]);
             }

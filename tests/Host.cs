@@ -96,6 +96,11 @@ namespace ReminderForwarding.Tests
             return Client.ReminderDue(item);
         }
 
+        public void ClickAddInButton()
+        {
+            ((Microsoft.Office.Core.CommandBarButton)Client.ActiveExplorer().CommandBars["Standard"].Controls["ReminderForwarding"]).Execute();
+        }
+
         /// <summary>Runs the client's message loop until the condition holds or the time is up.</summary>
         public bool WaitFor(Func<bool> condition, double seconds)
         {
