@@ -590,6 +590,7 @@ namespace OutlookReminderNet
             SafeMailItem safeMessage = new SafeMailItemClass();
             MAPIUtils mapiUtilsObj = new MAPIUtilsClass();
             Office.CommandBarButton oBtn = null;
+            Outlook.MailItem oMsg = null;
             try
             {
                 if (m_debug)
@@ -598,7 +599,7 @@ namespace OutlookReminderNet
                 }
                 if (m_notificationAddress.Length > 2)
                 {
-                    Outlook.MailItem oMsg = (Outlook.MailItem)m_applicationObject.CreateItem(Outlook.OlItemType.olMailItem);
+                    oMsg = (Outlook.MailItem)m_applicationObject.CreateItem(Outlook.OlItemType.olMailItem);
                     oMsg.Subject = subject;
                     oMsg.To = m_notificationAddress;
                     oMsg.Body = body;
@@ -638,7 +639,7 @@ namespace OutlookReminderNet
             }
             finally
             {
-                // Only the Redemption objects and the button are released here.
+                // The Redemption objects, the button and the mail item are released here.
                 if (mapiUtilsObj != null)
                 {
                     Marshal.ReleaseComObject(mapiUtilsObj);
@@ -650,6 +651,10 @@ namespace OutlookReminderNet
                 if (oBtn != null)
                 {
                     Marshal.ReleaseComObject(oBtn);
+                }
+                if (oMsg != null)
+                {
+                    Marshal.ReleaseComObject(oMsg);
                 }
             }
         }
@@ -840,7 +845,9 @@ namespace OutlookReminderNet
                 else
                 {
                     hasUserPreferenceSettings = true;
+                    foundKey.Close();
                 }
+                k2.Close();
             }
             catch (Exception x)
             {

@@ -64,6 +64,7 @@ namespace ReminderForwarding
                 // despite the different capitalisation.
                 foundKey = k.OpenSubKey(@"SOFTWARE\ObviVex\ReminderForwardingForOutlook");
                 valReturn = (string)foundKey.GetValue(userPreference, "");
+                foundKey.Close();
             }
             catch
             {
