@@ -69,10 +69,10 @@ namespace OutlookReminderNet
             try
             {
                 Office.CommandBars commandBars = m_applicationObject.ActiveExplorer().CommandBars;
-                btnGetEMailStats = (Office.CommandBarButton)commandBars["Standard"].Controls.Add(Office.MsoControlType.msoControlButton,
+                btnPreferences = (Office.CommandBarButton)commandBars["Standard"].Controls.Add(Office.MsoControlType.msoControlButton,
                     Missing.Value, Missing.Value, Missing.Value, true);
-                btnGetEMailStats.Caption = "ReminderForwarding";
-                btnGetEMailStats.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnGetEMailStats_Click);
+                btnPreferences.Caption = "ReminderForwarding";
+                btnPreferences.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnPreferences_Click);
 
                 GetLicenseInfo();
                 EnforceLicense();

@@ -50,7 +50,7 @@ namespace OutlookReminderNet
 
         string m_notificationAddress = null;
 
-        private Office.CommandBarButton btnGetEMailStats;
+        private Office.CommandBarButton btnPreferences;
 
         private string m_licenseFileName = null;
         private SKCLNET.LFile m_lfile = null;
@@ -458,7 +458,7 @@ namespace OutlookReminderNet
                 //Put the bitmap on the clipboard
                 Clipboard.SetDataObject(bitmap, true);
                 //Replace the button with the clipboard
-                btnGetEMailStats.PasteFace();
+                btnPreferences.PasteFace();
             }
             catch (Exception e)
             {
@@ -546,7 +546,7 @@ namespace OutlookReminderNet
         /// After the preferences dialog closes, the address, timeout and enabled flag are reloaded.
         /// Disabling drops every queued alert so nothing is sent later.
         /// </summary>
-        private void btnGetEMailStats_Click(CommandBarButton Ctrl, ref bool CancelDefault)
+        private void btnPreferences_Click(CommandBarButton Ctrl, ref bool CancelDefault)
         {
             try
             {
