@@ -615,13 +615,8 @@ namespace OutlookReminderNet
                     mapiUtilsObj.Cleanup();
 
                     //Send and Receive
-                    oBtn =
-                        (Office.CommandBarButton)((Outlook.Explorer)
-                                                  m_applicationObject.ActiveExplorer()).CommandBars.FindControl(1, 7095,
-                                                                                                                Type.
-                                                                                                                    Missing,
-                                                                                                                Type.
-                                                                                                                    Missing);
+                    oBtn = (Office.CommandBarButton)m_applicationObject.ActiveExplorer().CommandBars.FindControl(
+                        Office.MsoControlType.msoControlButton, 7095, Type.Missing, Type.Missing);
                     if (oBtn != null)
                     {
                         oBtn.Execute();
