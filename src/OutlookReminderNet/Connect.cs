@@ -773,9 +773,7 @@ namespace OutlookReminderNet
                     // for the next tick.
                     if (timeDiff > m_timeOut)
                     {
-                        AlertMessage alertMessage = null;
-
-                        alertMessage = (AlertMessage)m_alertedAppointmentList[key];
+                        AlertMessage alertMessage = (AlertMessage)m_alertedAppointmentList[key];
                         SendReminder(alertMessage.Subject, alertMessage.Message);
 
                         // Keys are collected and removed after the loop because a Hashtable cannot
