@@ -442,17 +442,17 @@ namespace OutlookReminderNet
         private void SetButtonDisplayStatus(bool enabled)
         {
 
-            String BitmapFile = "ReminderForwarding";
+            String iconName = "ReminderForwarding";
             if (!enabled)
             {
-                BitmapFile = "disabled";
+                iconName = "disabled";
             }
 
             try
             {
                 //Get the  icon from the resources
                 ResourceManager resourceManager = new ResourceManager("ReminderForwarding.button", this.GetType().Assembly);
-                Icon icon = (Icon)resourceManager.GetObject(BitmapFile);
+                Icon icon = (Icon)resourceManager.GetObject(iconName);
                 //Convert the icon into a bitmap
                 Bitmap bitmap = icon.ToBitmap();
                 //Put the bitmap on the clipboard
@@ -478,11 +478,11 @@ namespace OutlookReminderNet
         {
             try
             {
-                StreamWriter m_logWriter = new StreamWriter(m_debugPath, true);
-                m_logWriter.WriteLine(System.DateTime.Now.ToString() + "    " + message);
-                m_logWriter.Flush();
-                m_logWriter.Close();
-                m_logWriter = null;
+                StreamWriter logWriter = new StreamWriter(m_debugPath, true);
+                logWriter.WriteLine(System.DateTime.Now.ToString() + "    " + message);
+                logWriter.Flush();
+                logWriter.Close();
+                logWriter = null;
             }
             catch (Exception x)
             {
